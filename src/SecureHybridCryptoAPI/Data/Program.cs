@@ -76,9 +76,10 @@ builder.Services.AddScoped<CatalogCacheService>();
 
 var app = builder.Build();
 
-// Swagger is exposed outside Development only when SWAGGER__ENABLED equals "true", ignoring case.
+// Swagger is exposed outside Development only when SWAGGER__ENABLED (the setting SWAGGER:ENABLED)
+// equals "true", ignoring case.
 if (app.Environment.IsDevelopment() ||
-    string.Equals(app.Configuration["SWAGGER__ENABLED"], "true", StringComparison.OrdinalIgnoreCase))
+    string.Equals(app.Configuration["SWAGGER:ENABLED"], "true", StringComparison.OrdinalIgnoreCase))
 {
     app.UseSwagger();
     app.UseSwaggerUI();
@@ -114,18 +115,18 @@ namespace SecureHybridCryptoAPI.Data
             : base("PostgreSQL", "Host=localhost;Username=postgres;Password=CHANGE_ME;Database=servicioconsultas")
         { }
 
-        public ITable<ConsultaPersona> Personas => GetTable<ConsultaPersona>();
-        public ITable<ApiKeyEmpresa> ApiKeys => GetTable<ApiKeyEmpresa>();
+        public ITable<ConsultaPersona> Personas => this.GetTable<ConsultaPersona>();
+        public ITable<ApiKeyEmpresa> ApiKeys => this.GetTable<ApiKeyEmpresa>();
 
 
-        public ITable<ConsultasEnLinea.Models.Genero> Generos => GetTable<ConsultasEnLinea.Models.Genero>();
-        public ITable<ConsultasEnLinea.Models.EstadoCivil> EstadosCiviles => GetTable<ConsultasEnLinea.Models.EstadoCivil>();
-        public ITable<ConsultasEnLinea.Models.Nacionalidad> Nacionalidades => GetTable<ConsultasEnLinea.Models.Nacionalidad>();
-        public ITable<ConsultasEnLinea.Models.Instruccion> Instrucciones => GetTable<ConsultasEnLinea.Models.Instruccion>();
-        public ITable<ConsultasEnLinea.Models.Profesion> Profesiones => GetTable<ConsultasEnLinea.Models.Profesion>();
-        public ITable<ConsultasEnLinea.Models.Condicion> Condiciones => GetTable<ConsultasEnLinea.Models.Condicion>();
+        public ITable<ConsultasEnLinea.Models.Genero> Generos => this.GetTable<ConsultasEnLinea.Models.Genero>();
+        public ITable<ConsultasEnLinea.Models.EstadoCivil> EstadosCiviles => this.GetTable<ConsultasEnLinea.Models.EstadoCivil>();
+        public ITable<ConsultasEnLinea.Models.Nacionalidad> Nacionalidades => this.GetTable<ConsultasEnLinea.Models.Nacionalidad>();
+        public ITable<ConsultasEnLinea.Models.Instruccion> Instrucciones => this.GetTable<ConsultasEnLinea.Models.Instruccion>();
+        public ITable<ConsultasEnLinea.Models.Profesion> Profesiones => this.GetTable<ConsultasEnLinea.Models.Profesion>();
+        public ITable<ConsultasEnLinea.Models.Condicion> Condiciones => this.GetTable<ConsultasEnLinea.Models.Condicion>();
         public ITable<ConsultasEnLinea.Models.HistorialConyuge> HistorialConyugues =>
-        GetTable<ConsultasEnLinea.Models.HistorialConyuge>();
+        this.GetTable<ConsultasEnLinea.Models.HistorialConyuge>();
 
 
     }
