@@ -11,13 +11,11 @@ if ! ls /usr/lib/postgresql/*/bin/postgres >/dev/null 2>&1; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql
 fi
 
-cluster=$(pg_lsclusters -h | awk '$3 == 5432 { print $1, $2; exit }')
-if [ -z "$cluster" ]; then
-    pg_createcluster -p 5432 "$(ls /usr/lib/postgresql | sort -V | tail -1)" main
-    cluster=$(pg_lsclusters -h | awk '$3 == 5432 { print $1, $2; exit }')
-fi
-if ! pg_lsclusters -h | awk '$3 == 5432' | grep -q online; then
-    pg_ctlcluster $cluster start
+read -r version name _ status _ < <(pg_lsclusters -h | awk '$3 == 5432') || true
+if [ -z "$version" ]; then
+    pg_createcluster --start -p 5432 "$(ls /usr/lib/postgresql | sort -V | tail -1)" main
+elif [[ $status != online* ]]; then
+    pg_ctlcluster "$version" "$name" start
 fi
 
 psql_postgres() { runuser -u postgres -- env PGOPTIONS="-c client_min_messages=warning" psql -X -q -v ON_ERROR_STOP=1 "$@"; }

@@ -91,7 +91,6 @@ public class DatabaseTests : IClassFixture<WebApplicationFactory<Program>>, IDis
         {
             Cedula = cedula,
             Nombre = "PEREZ LOPEZ JUAN CARLOS",
-            IdGenero = _catalogs.GetOrCreateGeneroId("MASCULINO"),
             FechaNacimiento = new DateTime(1985, 5, 20),
             LugarDomicilio = "PICHINCHA/QUITO/IÑAQUITO",
             LugarNacimiento = "PICHINCHA/QUITO/SAN BLAS",
