@@ -14,12 +14,14 @@ namespace ConsultasEnLinea.Tests;
 /// </summary>
 public class DatabaseTests : IClassFixture<WebApplicationFactory<Program>>, IDisposable
 {
+    private readonly WebApplicationFactory<Program> _factory;
     private readonly IServiceScope _scope;
     private readonly AppDataConnection _db;
     private readonly CatalogCacheService _catalogs;
 
     public DatabaseTests(WebApplicationFactory<Program> factory)
     {
+        _factory = factory;
         _scope = factory.Services.CreateScope();
         _db = _scope.ServiceProvider.GetRequiredService<AppDataConnection>();
         _catalogs = _scope.ServiceProvider.GetRequiredService<CatalogCacheService>();
@@ -61,6 +63,28 @@ public class DatabaseTests : IClassFixture<WebApplicationFactory<Program>>, IDis
 
         Assert.Equal(1, _db.Profesiones.Count(p => p.Nombre == stored));
         Assert.Equal(1, _db.Profesiones.Count(p => p.Nombre == added));
+    }
+
+    [Fact]
+    public void GetOrCreateId_ConcurrentMissesForANewNameShareOneRow()
+    {
+        _catalogs.GetOrCreateNacionalidadId(Unique("NACIONALIDAD"));
+        var nombre = Unique("NACIONALIDAD");
+        using var start = new Barrier(8);
+
+        // One request scope each, as the program gives them, with the shared cache already loaded.
+        var requests = Enumerable.Range(0, 8).Select(_ => Task.Factory.StartNew(() =>
+        {
+            using var scope = _factory.Services.CreateScope();
+            var catalogs = scope.ServiceProvider.GetRequiredService<CatalogCacheService>();
+            start.SignalAndWait();
+            return catalogs.GetOrCreateNacionalidadId(nombre);
+        }, TaskCreationOptions.LongRunning)).ToArray();
+
+        var ids = Task.WhenAll(requests).GetAwaiter().GetResult();
+
+        Assert.Single(ids.Distinct());
+        Assert.Equal(ids[0], _db.Nacionalidades.Single(n => n.Nombre == nombre).Id);
     }
 
     [Fact]

@@ -6,8 +6,10 @@ using LinqToDB.Mapping;
 using Microsoft.AspNetCore.HttpOverrides;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.OpenApi.Models;
+using Npgsql;
 using SecureHybridCryptoAPI.Data;
 using System;
+using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using System.Text.Json.Serialization;
 
@@ -207,12 +209,13 @@ namespace ConsultasEnLinea.Services
         private int GetOrCreateId<T>(string cacheKey, string nombre, Func<ITable<T>> tabla, Func<string, T> factory)
             where T : class, ICatalogo
         {
-            // Loads the whole catalog table as a name-to-id map once per cache key. A duplicate
-            // name in the table makes ToDictionary throw.
+            // Loads the whole catalog table as a name-to-id map once per cache key, in a
+            // ConcurrentDictionary because concurrent requests read and write it. A duplicate name
+            // in the table makes ToDictionary throw.
             var lookup = _cache.GetOrCreate(cacheKey, entry =>
             {
                 entry.AbsoluteExpirationRelativeToNow = _ttl;
-                return tabla().ToDictionary(x => x.Nombre ?? "", x => x.Id);
+                return new ConcurrentDictionary<string, int>(tabla().ToDictionary(x => x.Nombre ?? "", x => x.Id));
             });
 
             if (lookup == null) return 0;
@@ -238,9 +241,17 @@ namespace ConsultasEnLinea.Services
 
             // No existe — crear nuevo registro en DB
             var nuevo = factory(nombre ?? "");
-            // Inserts into the mapped table name and returns the generated identity. Two
-            // concurrent misses for the same name can both insert a row.
-            id = _db.InsertWithInt32Identity(nuevo, tabla().TableName);
+            // Inserts into the mapped table name and returns the generated identity. When a
+            // concurrent miss inserted the same name first, the unique nombre rejects this row and
+            // the stored one is used.
+            try
+            {
+                id = _db.InsertWithInt32Identity(nuevo, tabla().TableName);
+            }
+            catch (PostgresException e) when (e.SqlState == PostgresErrorCodes.UniqueViolation)
+            {
+                id = tabla().First(x => x.Nombre == nombre).Id;
+            }
           
             lookup[nombre ?? ""] = id;
             return id;
