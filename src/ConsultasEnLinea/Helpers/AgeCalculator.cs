@@ -21,13 +21,16 @@ namespace ConsultasEnLinea.Helpers
 
             // Example: 2000-05-20 to 2024-03-10 gives 24, -2 and -10. Borrowing February 2024 (29)
             // gives 19 days, then 9 months, 23 years.
-            if (days < 0)
+            // A day past the end of that month (the 31st before February) takes a second borrow
+            // from the month before it.
+            var prevMonth = to.AddMonths(-1);
+            while (days < 0)
             {
                 // add the number of days in the month before "to"
-                var prevMonth = to.AddMonths(-1);
                 int daysInPrev = DateTime.DaysInMonth(prevMonth.Year, prevMonth.Month);
                 days += daysInPrev;
                 months--;
+                prevMonth = prevMonth.AddMonths(-1);
             }
 
             if (months < 0)
