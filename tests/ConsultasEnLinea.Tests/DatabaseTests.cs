@@ -66,7 +66,7 @@ public class DatabaseTests : IClassFixture<WebApplicationFactory<Program>>, IDis
     }
 
     [Fact]
-    public void GetOrCreateId_ConcurrentMissesForANewNameShareOneRow()
+    public async Task GetOrCreateId_ConcurrentMissesForANewNameShareOneRow()
     {
         _catalogs.GetOrCreateNacionalidadId(Unique("NACIONALIDAD"));
         var nombre = Unique("NACIONALIDAD");
@@ -81,7 +81,7 @@ public class DatabaseTests : IClassFixture<WebApplicationFactory<Program>>, IDis
             return catalogs.GetOrCreateNacionalidadId(nombre);
         }, TaskCreationOptions.LongRunning)).ToArray();
 
-        var ids = Task.WhenAll(requests).GetAwaiter().GetResult();
+        var ids = await Task.WhenAll(requests);
 
         Assert.Single(ids.Distinct());
         Assert.Equal(ids[0], _db.Nacionalidades.Single(n => n.Nombre == nombre).Id);
