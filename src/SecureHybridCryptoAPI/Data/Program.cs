@@ -121,14 +121,14 @@ namespace SecureHybridCryptoAPI.Data
         public ITable<ApiKeyEmpresa> ApiKeys => this.GetTable<ApiKeyEmpresa>();
 
 
-        public ITable<ConsultasEnLinea.Models.Genero> Generos => this.GetTable<ConsultasEnLinea.Models.Genero>();
-        public ITable<ConsultasEnLinea.Models.EstadoCivil> EstadosCiviles => this.GetTable<ConsultasEnLinea.Models.EstadoCivil>();
-        public ITable<ConsultasEnLinea.Models.Nacionalidad> Nacionalidades => this.GetTable<ConsultasEnLinea.Models.Nacionalidad>();
-        public ITable<ConsultasEnLinea.Models.Instruccion> Instrucciones => this.GetTable<ConsultasEnLinea.Models.Instruccion>();
-        public ITable<ConsultasEnLinea.Models.Profesion> Profesiones => this.GetTable<ConsultasEnLinea.Models.Profesion>();
-        public ITable<ConsultasEnLinea.Models.Condicion> Condiciones => this.GetTable<ConsultasEnLinea.Models.Condicion>();
-        public ITable<ConsultasEnLinea.Models.HistorialConyuge> HistorialConyugues =>
-        this.GetTable<ConsultasEnLinea.Models.HistorialConyuge>();
+        public ITable<Genero> Generos => this.GetTable<Genero>();
+        public ITable<EstadoCivil> EstadosCiviles => this.GetTable<EstadoCivil>();
+        public ITable<Nacionalidad> Nacionalidades => this.GetTable<Nacionalidad>();
+        public ITable<Instruccion> Instrucciones => this.GetTable<Instruccion>();
+        public ITable<Profesion> Profesiones => this.GetTable<Profesion>();
+        public ITable<Condicion> Condiciones => this.GetTable<Condicion>();
+        public ITable<HistorialConyuge> HistorialConyugues =>
+        this.GetTable<HistorialConyuge>();
 
 
     }
