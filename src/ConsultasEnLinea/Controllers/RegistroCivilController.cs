@@ -75,7 +75,7 @@ public class RegistroCivilController : ControllerBase
             // status code.
             var rsp = await client.SendAsync(req, ct);
 
-            // ← Leer crudo y devolver tal cual
+            // Leer crudo y devolver tal cual
 
             string contentType = rsp.Content.Headers.ContentType?.ToString() ?? "application/json; charset=utf-8";
             var raw = await rsp.Content.ReadAsStringAsync(ct);

@@ -205,7 +205,7 @@ namespace ConsultasEnLinea.Services
         public int GetOrCreateCondicionId(string nombre) =>
             GetOrCreateId("condiciones", nombre, () => _db.Condiciones, n => new Condicion { Nombre = nombre });
 
-        //  Ahora busca y crea en DB si no existe
+        // Busca y crea en DB si no existe
         private int GetOrCreateId<T>(string cacheKey, string nombre, Func<ITable<T>> tabla, Func<string, T> factory)
             where T : class, ICatalogo
         {
