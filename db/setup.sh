@@ -15,6 +15,12 @@ read -r version name _ status _ < <(pg_lsclusters -h | awk '$3 == 5432') || true
 if [ -z "$version" ]; then
     pg_createcluster --start -p 5432 "$(ls /usr/lib/postgresql | sort -V | tail -1)" main
 elif [[ $status != online* ]]; then
+    # A server that was killed leaves its socket lock behind, and once another process takes
+    # its pid, the new server refuses to start; drop the lock unless that pid is a postgres.
+    lock=/var/run/postgresql/.s.PGSQL.5432.lock
+    if [ -f "$lock" ] && [ "$(cat "/proc/$(head -1 "$lock")/comm" 2>/dev/null)" != postgres ]; then
+        rm -f "$lock"
+    fi
     pg_ctlcluster "$version" "$name" start
 fi
 
