@@ -15,10 +15,11 @@ read -r version name _ status _ < <(pg_lsclusters -h | awk '$3 == 5432') || true
 if [ -z "$version" ]; then
     pg_createcluster --start -p 5432 "$(ls /usr/lib/postgresql | sort -V | tail -1)" main
 elif [[ $status != online* ]]; then
-    # A server that was killed leaves its socket lock behind, and once another process takes
-    # its pid, the new server refuses to start; drop the lock unless that pid is a postgres.
+    # A server that was killed leaves its socket lock behind, and while its pid is a zombie or
+    # taken by another process, the new server refuses to start; drop the lock unless that pid
+    # runs postgres, by the test pg_ctlcluster applies to postmaster.pid.
     lock=/var/run/postgresql/.s.PGSQL.5432.lock
-    if [ -f "$lock" ] && [ "$(cat "/proc/$(head -1 "$lock")/comm" 2>/dev/null)" != postgres ]; then
+    if [ -f "$lock" ] && ! tr '\0' ' ' < "/proc/$(head -1 "$lock")/cmdline" 2>/dev/null | grep -qw postgres; then
         rm -f "$lock"
     fi
     pg_ctlcluster "$version" "$name" start
